@@ -2,6 +2,7 @@
 // frame loop, takes the user's input as typed lines and prints the screen.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -53,17 +54,36 @@ public class Player
         }
     }
 
-    // Each frame calls Update, by name, on each script of each active object; input lasts one frame.
+    // Each frame calls Update on each script of each active object; input lasts one frame.
     public void Frames(int count)
     {
         for (int frame = 0; frame < count; frame++)
         {
-            foreach (MonoBehaviour script in GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
-            {
-                script.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null);
-            }
+            Call("Update", GameObject.all.Where(g => g.activeInHierarchy));
             Input.axes.Clear();
             Thread.Sleep(16);
+        }
+    }
+
+    // Calls the method, by name, on each script of the objects.
+    public void Call(string method, IEnumerable<GameObject> objects)
+    {
+        foreach (MonoBehaviour script in objects.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
+        {
+            Run(() => script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null));
+        }
+    }
+
+    // As in Unity, what a script throws is logged and the game goes on.
+    static void Run(Action action)
+    {
+        try
+        {
+            action();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex);
         }
     }
 
@@ -77,12 +97,12 @@ public class Player
         }
         else if (buttons.ContainsKey(first) && panel.transform.Find(first).gameObject.activeInHierarchy)
         {
-            buttons[first]();
+            Run(buttons[first]);
         }
-        else if (first == "mouse" && words.Length == 3)
+        else if (first == "mouse" && words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float mouseX) && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float mouseY))
         {
-            Input.axes["Mouse X"] = float.Parse(words[1]);
-            Input.axes["Mouse Y"] = float.Parse(words[2]);
+            Input.axes["Mouse X"] = mouseX;
+            Input.axes["Mouse Y"] = mouseY;
         }
         else if (first == "fire")
         {
@@ -120,7 +140,7 @@ public class Player
             player.Type(line);
             Console.Write(player.Screen());
         }
-        // Quits as the Unity player does when closed, listener thread and all.
-        Environment.Exit(0);
+        // Quits as the Unity player does when closed: each script's OnDestroy is called.
+        player.Call("OnDestroy", GameObject.all);
     }
 }

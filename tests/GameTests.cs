@@ -53,6 +53,9 @@ public class GameTests
         Assert.Equal(new Vector3(-90, 90, 0), player.mainCamera.transform.eulerAngles);
         player.Type("mouse -200 -200");
         Assert.Equal(new Vector3(90, -90, 0), player.mainCamera.transform.eulerAngles);
+        player.Type("mouse 1,5 x");
+        player.Type("mouse 0.5 0");
+        Assert.Equal(new Vector3(90, -89, 0), player.mainCamera.transform.eulerAngles);
     }
 
     [Fact]
@@ -138,5 +141,9 @@ public class GameTests
         player.Type("wait");
         Assert.Equal("You lost!", TextOf("Text"));
         Assert.Equal("1 : 1", TextOf("Score"));
+
+        // Quitting closes the connection and ends the listener.
+        player.Call("OnDestroy", GameObject.all);
+        Assert.True(player.mainCamera.GetComponent<GamePlayer>().myListener.Join(5000));
     }
 }

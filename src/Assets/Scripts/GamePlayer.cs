@@ -46,7 +46,10 @@ public class GamePlayer : MonoBehaviour
             try
             {
                 byte[] lengthBytes = new byte[4];
-                sender.Receive(lengthBytes);
+                if (sender.Receive(lengthBytes) == 0)
+                {
+                    break;
+                }
                 byte[] mesBytes = ReceiveMessage(sender, BitConverter.ToInt32(lengthBytes, 0));
                 String mes = Encoding.ASCII.GetString(mesBytes);
                 Debug.Log(mes);
@@ -105,8 +108,14 @@ public class GamePlayer : MonoBehaviour
             catch(Exception ex)
             {
                 Console.WriteLine(ex.StackTrace);
+                break;
             }
         }
+    }
+
+    void OnDestroy()
+    {
+        sender?.Close();
     }
 
     // Update is called once per frame
