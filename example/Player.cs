@@ -59,16 +59,16 @@ public class Player
     {
         for (int frame = 0; frame < count; frame++)
         {
-            Call("Update", GameObject.all.Where(g => g.activeInHierarchy));
+            Call("Update");
             Input.axes.Clear();
             Thread.Sleep(16);
         }
     }
 
-    // Calls the method, by name, on each script of the objects.
-    public void Call(string method, IEnumerable<GameObject> objects)
+    // Calls the method, by name, on each script of each active object.
+    public void Call(string method)
     {
-        foreach (MonoBehaviour script in objects.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
+        foreach (MonoBehaviour script in GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
         {
             Run(() => script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null));
         }
@@ -141,6 +141,6 @@ public class Player
             Console.Write(player.Screen());
         }
         // Quits as the Unity player does when closed: each script's OnDestroy is called.
-        player.Call("OnDestroy", GameObject.all);
+        player.Call("OnDestroy");
     }
 }

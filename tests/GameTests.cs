@@ -143,7 +143,7 @@ public class GameTests
         Assert.Equal("1 : 1", TextOf("Score"));
 
         // Quitting closes the connection and ends the listener.
-        player.Call("OnDestroy", GameObject.all);
+        player.Call("OnDestroy");
         Assert.True(player.mainCamera.GetComponent<GamePlayer>().myListener.Join(5000));
     }
 }
