@@ -62,8 +62,8 @@ public class ButtonListener : MonoBehaviour
             return;
         }
         Console.WriteLine(lobby.text);
-        CunstomSend(lobby.text + "#CL");
-        if (CunstomRead().Contains("#GG"))
+        CustomSend(lobby.text + "#CL");
+        if (CustomRead().Contains("#GG"))
         {
             label.text = "Connected to lobby : " + lobby.text;
             transform.Find("CreateNewIB").gameObject.SetActive(false);
@@ -83,9 +83,9 @@ public class ButtonListener : MonoBehaviour
     public void SendReady()
     {
         Console.WriteLine("I am here");
-        CunstomSend("#RG");
+        CustomSend("#RG");
         Console.WriteLine("SEND GOOD");
-        string mes = CunstomRead();
+        string mes = CustomRead();
         Console.WriteLine("READ GOOD");
         if (mes.Contains("#WP"))
         {
@@ -110,8 +110,8 @@ public class ButtonListener : MonoBehaviour
             return;
         }
         Console.WriteLine(lobby.text);
-        CunstomSend(lobby.text + "#LN");
-        if (CunstomRead().Contains("#GG"))
+        CustomSend(lobby.text + "#LN");
+        if (CustomRead().Contains("#GG"))
         {
             label.text = "Connected to lobby : " + lobby.text;
             transform.Find("CreateNewIB").gameObject.SetActive(false);
@@ -128,7 +128,7 @@ public class ButtonListener : MonoBehaviour
         }
     }
 
-    public void CunstomSend(string str)
+    public void CustomSend(string str)
     {
         int length = Encoding.ASCII.GetByteCount(str);
         byte[] byteMes = Encoding.ASCII.GetBytes(str);
@@ -137,7 +137,7 @@ public class ButtonListener : MonoBehaviour
         sender.Send(byteMes);
     }
 
-    public string CunstomRead()
+    public string CustomRead()
     {
         byte[] lengthBytes = new byte[4];
         sender.Receive(lengthBytes);

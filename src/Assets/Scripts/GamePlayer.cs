@@ -155,7 +155,7 @@ public class GamePlayer : MonoBehaviour
 
                 GameObject.Find("Score").GetComponent<Text>().text = myScore + " : " + enemyScore;
 
-                CunstomSend("#FF");
+                CustomSend("#FF");
 
             }
 
@@ -197,7 +197,7 @@ public class GamePlayer : MonoBehaviour
                     GameObject target = hit.collider.gameObject;
                     if (target.tag == "Target" && target.GetComponent<Target>().active)
                     {
-                        CunstomSend(target.name + "#MM");
+                        CustomSend(target.name + "#MM");
                         myMove = false;
                     }
                 }
@@ -239,7 +239,7 @@ public class GamePlayer : MonoBehaviour
         }
     }
 
-    public void CunstomSend(string str)
+    public void CustomSend(string str)
     {
         int length = Encoding.ASCII.GetByteCount(str);
         byte[] byteMes = Encoding.ASCII.GetBytes(str);
@@ -248,7 +248,7 @@ public class GamePlayer : MonoBehaviour
         sender.Send(byteMes);
     }
 
-    public string CunstomRead()
+    public string CustomRead()
     {
         byte[] lengthBytes = new byte[4];
         sender.Receive(lengthBytes);
