@@ -184,7 +184,7 @@ public class GamePlayer : MonoBehaviour
 
             if (pgstart)
             {
-                GameObject.Find("Panel").gameObject.SetActive(false);
+                GameObject.Find("Panel").SetActive(false);
                 pgstart = false;
             }
 
@@ -232,7 +232,7 @@ public class GamePlayer : MonoBehaviour
                     tmpobj = Instantiate(x);
                 }
                 objList.Add(tmpobj);
-                tmpobj.transform.position = GameObject.Find(ufpos).gameObject.transform.position;
+                tmpobj.transform.position = GameObject.Find(ufpos).transform.position;
                 GameObject.Find(ufpos).GetComponent<Target>().active = false;
                 ufstart = false;
             }
